@@ -50,7 +50,7 @@ namespace MyAdminApiLib.FastJSON {
         /// </summary>
         public static object TokensToObject(object tokens, Type type, IList<JsonConverter> converters)
         {
-            var serializer = new JsonSerializer { DateParseHandling = DateParseHandling.None };
+            var serializer = new JsonSerializer();
 
             if (converters != null)
             {

@@ -99,7 +99,8 @@ namespace MyAdminService {
                     audits[id] = new JArray();
                     return id;
                 case "GetTicket":
-                    return new JObject { ["ticket"] = Find(parameters["id"]), ["audits"] = audits[(long)parameters["id"]] };
+                    var getId = (long)parameters["id"];
+                    return new JObject { ["ticket"] = Find(getId), ["audits"] = audits[getId] };
                 case "AddAttachment":
                     var ticketId = (long)parameters["ticketId"];
                     Find(ticketId)["updatedAt"] = now;
@@ -112,10 +113,10 @@ namespace MyAdminService {
             }
         }
 
-        private static JObject Find(JToken id)
+        private static JObject Find(long id)
         {
             JObject ticket;
-            if (id == null || id.Type != JTokenType.Integer || !tickets.TryGetValue((long)id, out ticket))
+            if (!tickets.TryGetValue(id, out ticket))
             {
                 throw new ArgumentException("No ticket with id " + id);
             }
