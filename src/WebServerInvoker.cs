@@ -371,7 +371,7 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
         private void CheckForError(string method, Dictionary<string, object> jsonResponse)
         {
             object errors;
-            var outer = (jsonResponse.TryGetValue("error", out errors) ? errors as IEnumerable : null) ??
+            var outer = (jsonResponse.TryGetValue("error", out errors) ? (errors is string ? new[] { errors } : errors as IEnumerable) : null) ??
                         (jsonResponse.TryGetValue("errors", out errors) ? errors as IEnumerable : null) ??
                         jsonResponse;
             var enumerator = outer.GetEnumerator();
@@ -398,24 +398,31 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
                     k = kv.Key;
                     v = kv.Value;
                 }
-                else
+                else if (e is DictionaryEntry)
                 {
                     var de = (DictionaryEntry)e;
                     k = de.Key.ToString();
                     v = de.Value;
+                }
+                else
+                {
+                    // A plain string error, or a list of strings: the first one is the message.
+                    message = message ?? Convert.ToString(e);
+                    continue;
                 }
                 switch (k)
                 {
                     case "errors":
                         // Only the first entry of the list is read, because of the break after the
                         // inner loop. In it, the first message and stack trace win.
+                        if (v == null) continue;
                         foreach (var error in ((List<object>)v))
                         {
                             var iErenumerator = (IDictionaryEnumerator)((Dictionary<string, object>)error).GetEnumerator();
                             while (iErenumerator.MoveNext())
                             {
                                 var actError = (KeyValuePair<string, object>)iErenumerator.Current;
-                                v = actError.Value.ToString();
+                                v = Convert.ToString(actError.Value);
                                 switch (actError.Key) {
                                     case "name":
                                         name = v.ToString();
@@ -442,13 +449,13 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
                         }
                         continue;
                     case "name":
-                        name = v.ToString();
+                        name = Convert.ToString(v);
                         continue;
                     case "message":
-                        message = v.ToString();
+                        message = Convert.ToString(v);
                         continue;
                     case "stackTrace":
-                        stackTrace = v.ToString();
+                        stackTrace = Convert.ToString(v);
                         continue;
                     default:
                         continue;
@@ -575,10 +582,12 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
             {
                 var statusCode = ((HttpWebResponse)wresp).StatusCode;
                 // On a redirect, the JSON request is re-sent without the file, and that result is
-                // discarded. The body of the redirect reply is then parsed.
+                // returned.
                 if (statusCode == HttpStatusCode.Found || statusCode == HttpStatusCode.Found || statusCode == HttpStatusCode.MovedPermanently)
                 {
-                    GetJsonResponse(request, wresp.Headers["Location"], method);
+                    var redirected = GetJsonResponse(request, wresp.Headers["Location"], method) as Dictionary<string, object>;
+                    if (redirected != null) CheckForError(method, redirected);
+                    return redirected;
                 }
                 using (var stream2 = new StreamReader(GetResponseStreamReader(wresp)))
                 {

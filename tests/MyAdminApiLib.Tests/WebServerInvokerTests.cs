@@ -92,6 +92,9 @@ namespace MyAdminApiLib.Tests {
             server.Reply("{\"errors\":[{\"name\":\"ArgumentException\",\"message\":\"bad\"}]}");
             Assert.Throws<ArgumentException>(() => invoker.Invoke("M"));
 
+            server.Reply("{\"result\":\"ok\",\"errors\":null}");
+            Assert.Equal("ok", invoker.Invoke("M", typeof(string), null));
+
             server.Reply("{\"error\":{\"code\":5}}");
             Assert.Throws<Exception>(() => invoker.Invoke("M"));
         }
