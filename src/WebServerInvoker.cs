@@ -76,15 +76,15 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
         /// Runs the action under the profiler when there is one, otherwise directly. Either way it
         /// runs synchronously.
         /// </summary>
-        private void Profile(String message, ActionDelegate a)
+        private void Profile(String message, ActionDelegate action)
         {
             if (profiler != null)
             {
-                profiler.Record(message, a);
+                profiler.Record(message, action);
             }
             else
             {
-                a.Invoke();
+                action.Invoke();
             }
         }
 
@@ -118,16 +118,16 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
                 throw new WebException("Unrecognizable response or page not found: " + Url, WebExceptionStatus.ProtocolError);
             }
 
-            var responseList = response as Dictionary<string, object>;
+            var responseDictionary = response as Dictionary<string, object>;
 
-            if (responseList == null)
+            if (responseDictionary == null)
             {
                 return response;
             }
 
-            CheckForError(method, responseList);
+            CheckForError(method, responseDictionary);
 
-            if (!responseList.TryGetValue("result", out result))
+            if (!responseDictionary.TryGetValue("result", out result))
             {
                 return returnType == null ? response : null;
             }
@@ -214,11 +214,11 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
             {
                 webRequest.Credentials = Credentials;
 
-                var credentialCache = Credentials.GetCredential(webRequest.RequestUri, "Basic");
+                var credential = Credentials.GetCredential(webRequest.RequestUri, "Basic");
 
-                if (credentialCache != null)
+                if (credential != null)
                 {
-                    var credentials = credentialCache.Domain + @"\" + credentialCache.UserName + ":" + credentialCache.Password;
+                    var credentials = credential.Domain + @"\" + credential.UserName + ":" + credential.Password;
                     credentials = Convert.ToBase64String(System.Text.Encoding.Default.GetBytes(credentials));
                     webRequest.Headers["Authorization"] = "Basic " + credentials;
                 }
@@ -382,11 +382,11 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
             while (enumerator.MoveNext())
             {
                 var e = enumerator.Current;
-                var iterateJsonResponse = e as Dictionary<string, object>;
+                var nestedResponse = e as Dictionary<string, object>;
 
-                if (iterateJsonResponse != null)
+                if (nestedResponse != null)
                 {
-                    CheckForError(method, iterateJsonResponse);
+                    CheckForError(method, nestedResponse);
                     continue;
                 }
 
@@ -418,12 +418,12 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
                         if (v == null) continue;
                         foreach (var error in ((List<object>)v))
                         {
-                            var iErenumerator = (IDictionaryEnumerator)((Dictionary<string, object>)error).GetEnumerator();
-                            while (iErenumerator.MoveNext())
+                            var errorEnumerator = ((Dictionary<string, object>)error).GetEnumerator();
+                            while (errorEnumerator.MoveNext())
                             {
-                                var actError = (KeyValuePair<string, object>)iErenumerator.Current;
-                                v = Convert.ToString(actError.Value);
-                                switch (actError.Key) {
+                                var errorField = errorEnumerator.Current;
+                                v = Convert.ToString(errorField.Value);
+                                switch (errorField.Key) {
                                     case "name":
                                         name = v.ToString();
                                         break;
@@ -589,9 +589,9 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
                     if (redirected != null) CheckForError(method, redirected);
                     return redirected;
                 }
-                using (var stream2 = new StreamReader(GetResponseStreamReader(wresp)))
+                using (var reader = new StreamReader(GetResponseStreamReader(wresp)))
                 {
-                    var result = JSONDeserializer.JSONToTokens(stream2.ReadToEnd());
+                    var result = JSONDeserializer.JSONToTokens(reader.ReadToEnd());
                     var jsonResult = result as Dictionary<string, object>;
                     // A reply that is not a JSON object gives null and skips the error check.
                     if (jsonResult != null) CheckForError(method, jsonResult);
