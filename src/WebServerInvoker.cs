@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 using Seldavio.Diagnostics.SessionTimer;
 using Seldavio.Web.Gms.ObjectModel.Api;
 using MyAdminApiLib.FastJSON;
@@ -154,13 +153,12 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
         /// </summary>
         private static Dictionary<string, object> CreateJsonRequest(string method, object parameters)
         {
-            var request = new Dictionary<string, object>
+            return new Dictionary<string, object>
             {
                 ["id"] = 0,
                 ["method"] = method,
                 ["params"] = parameters ?? new Dictionary<string, object>()
             };
-            return request;
         }
 
         /// <summary>
@@ -264,7 +262,7 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
             {
                 var statusCode = ((HttpWebResponse)response).StatusCode;
 
-                if (statusCode == HttpStatusCode.Found || statusCode == HttpStatusCode.Found || statusCode == HttpStatusCode.MovedPermanently)
+                if (statusCode == HttpStatusCode.Found || statusCode == HttpStatusCode.MovedPermanently)
                 {
                     return GetJsonResponse(jsonRequest, response.Headers["Location"], method);
                 }
@@ -416,7 +414,7 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
                         // Only the first entry of the list is read, because of the break after the
                         // inner loop. In it, the first message and stack trace win.
                         if (v == null) continue;
-                        foreach (var error in ((List<object>)v))
+                        foreach (var error in (List<object>)v)
                         {
                             var errorEnumerator = ((Dictionary<string, object>)error).GetEnumerator();
                             while (errorEnumerator.MoveNext())
@@ -583,7 +581,7 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
                 var statusCode = ((HttpWebResponse)wresp).StatusCode;
                 // On a redirect, the JSON request is re-sent without the file, and that result is
                 // returned.
-                if (statusCode == HttpStatusCode.Found || statusCode == HttpStatusCode.Found || statusCode == HttpStatusCode.MovedPermanently)
+                if (statusCode == HttpStatusCode.Found || statusCode == HttpStatusCode.MovedPermanently)
                 {
                     var redirected = GetJsonResponse(request, wresp.Headers["Location"], method) as Dictionary<string, object>;
                     if (redirected != null) CheckForError(method, redirected);
