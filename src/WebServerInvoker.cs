@@ -37,11 +37,10 @@ namespace MyAdminApiLib.Seldavio.MyAdmin.MyAdminApi.ObjectModel {
                 return errors == SslPolicyErrors.None;
             };
             ServicePointManager.UseNagleAlgorithm = false;
-            // Raises the connection limit to at least 64 (0.4 * 160) but never lowers a higher
-            // value.
-            if ((ServicePointManager.DefaultConnectionLimit < ((int)(0.4D * 160D))))
+            // Raises the connection limit to at least 64 but never lowers a higher value.
+            if (ServicePointManager.DefaultConnectionLimit < 64)
             {
-                ServicePointManager.DefaultConnectionLimit = (int)(0.4D * 160D);
+                ServicePointManager.DefaultConnectionLimit = 64;
             }
         }
 
